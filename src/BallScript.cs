@@ -68,6 +68,7 @@ public class BallScript : MonoBehaviour
                 damage = 2 * damage;
             }
             collision.transform.GetComponent<BlockScript>().UpdateBlock(damage);
+            CreateEffectCollisionBlock(collision.contacts[0].point);
         }
         if (collision.gameObject.name.Equals("Top"))
         {
@@ -364,10 +365,11 @@ public class BallScript : MonoBehaviour
             StaticScript.instance.AddSound(5);
             collision.GetComponent<Animator>().SetTrigger("isActive");
             // The ball is removed from the round at once with no tween, but still counts as landed
-            // through CompleteNomal.
+            // through CompleteNomal. It is turned off first, because when it is the last ball
+            // CompleteNomal ends the turn, and DoneShot turns the first ball back on for the next shot.
             circle.enabled = false;
-            CompleteNomal();
             gameObject.SetActive(false);
+            CompleteNomal();
         }
         // Tornado sends the ball straight to the landing point, in the same way as a floor hit but
         // without setting PosBall.

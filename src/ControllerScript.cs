@@ -200,7 +200,7 @@ public class ControllerScript : MonoBehaviour
                     StaticScript.instance.objRootBall.GetChild(i + 1).gameObject.SetActive(true);
                 }
                 StaticScript.instance.objRootBall.GetChild(i).GetComponent<Rigidbody2D>().velocity = dir * 10;
-                if (i == StaticScript.instance.countBall - 1 && _le == 0)
+                if (i == _count - 1 && _le == 0)
                 {
                     txtBall.text = string.Empty;
                 }
@@ -845,8 +845,8 @@ public class ControllerScript : MonoBehaviour
     }
 
     /// <summary>
-    /// Paid continue: removes only blocks in rows 4 to 7 and leaves items in place, then saves. Gem
-    /// deduction and resuming play happen outside this method.
+    /// Paid continue: removes only blocks in rows 4 to 7 and leaves items in place, then saves.
+    /// ButtonContinue takes the gems before it and resumes play after it.
     /// </summary>
     public void Continue()
     {
@@ -1012,6 +1012,28 @@ public class ControllerScript : MonoBehaviour
             CancelInvoke("Collision");
             Invoke("Collision", 5f);
         }
+    }
+
+    /// <summary>
+    /// The continue button: pays the price offered in gems, clears the lower rows and resumes play.
+    /// </summary>
+    public void ButtonContinue()
+    {
+        StaticScript.instance.countGem -= (int)(StaticScript.instance.countBlock * 0.8f);
+        Continue();
+        UpdateText();
+        btnPause.interactable = true;
+        ButtonPlay();
+    }
+
+    /// <summary>
+    /// The rate prompt's button: it is not shown again, and the game-over panel takes its place.
+    /// </summary>
+    public void ButtonRate()
+    {
+        StaticScript.instance.AddSound(1);
+        PlayerPrefs.SetInt("rate", 1);
+        objGameOver.SetActive(true);
     }
 
     /// <summary>

@@ -9,20 +9,27 @@ static class Scene
 {
     public static StaticScript S => StaticScript.instance;
 
-    /// <summary>A saved board: (row, column, value) cells of a 56-entry Map, the rest empty.</summary>
-    public static ControllerScript Load(int balls, params (int row, int col, int value)[] cells)
+    /// <summary>A fresh save with these counters, for Load to start on.</summary>
+    public static void Save(int balls = 1, int turn = 1, int gems = 0)
     {
         PlayerPrefs.DeleteAll();
+        PlayerPrefs.SetInt("CountBall", balls);
+        PlayerPrefs.SetInt("CountBlock", turn);
+        PlayerPrefs.SetInt("Gem", gems);
+    }
+
+    /// <summary>
+    /// Builds the scene and presses Play on a saved board of (row, column, value) cells, the rest
+    /// empty; with no cells, on a new game.
+    /// </summary>
+    public static ControllerScript Load(params (int row, int col, int value)[] cells)
+    {
         var map = new int[56];
         foreach (var (row, col, value) in cells)
         {
             map[row * 7 + col] = value;
         }
-        if (cells.Length > 0)
-        {
-            PlayerPrefs.SetString("Map", string.Join(".", map));
-        }
-        PlayerPrefs.SetInt("CountBall", balls);
+        PlayerPrefs.SetString("Map", cells.Length == 0 ? string.Empty : string.Join(".", map));
         var controller = GameScene.Build();
         GameScene.Press("OnStartGame");
         return controller;
