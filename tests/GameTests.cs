@@ -72,6 +72,7 @@ public class GameTests
     public void ButtonRateLeadsToGameOverFromThenOn()
     {
         Save(turn: 5);
+        PlayerPrefs.SetInt("Best", 8);
         var c = Load((7, 2, 5));
         Assert.True(c.objRate.activeInHierarchy);
         GameScene.Press("ButtonRate");
@@ -80,5 +81,6 @@ public class GameTests
         Assert.True(c.objGameOver.activeInHierarchy);
         Assert.False(c.objRate.activeInHierarchy);
         Assert.Equal("5", c.txtOverScore.text);
+        Assert.Equal("8", c.txtOverBest.text);
     }
 }

@@ -50,4 +50,12 @@ static class Scene
     }
 
     public static string[] Map => PlayerPrefs.GetString("Map").Split('.');
+
+    /// <summary>The board in the Map's form: 56 entries, 0 where empty.</summary>
+    public static string[] Board() => Enumerable.Range(0, 56).Select(i => At(i / 7, i % 7) ?? "0").ToArray();
+
+    public static Transform Ball(int index) => S.objRootBall.GetChild(index);
+
+    /// <summary>Runs frames until the condition holds, for at most a minute of game time.</summary>
+    public static void Until(System.Func<bool> condition) => Host.Run(60, condition);
 }
