@@ -239,7 +239,7 @@ public static class GameScene
         }
         foreach (var shown in Popups(c).Select(p => p.transform).Append(c.txtCheckpoint.transform).Where(t => t.gameObject.activeInHierarchy))
         {
-            screen.AppendLine(shown.name + ":" + Describe(shown).Replace("\n", " "));
+            screen.AppendLine(Describe(shown).Replace("\n", " ").Trim());
         }
         return screen.ToString();
     }
@@ -248,7 +248,8 @@ public static class GameScene
     {
         string shown = !t.gameObject.activeInHierarchy ? string.Empty
             : t.GetComponent<Text>() is Text text ? " " + t.name + " " + text.text
-            : t.GetComponent<Button>() != null ? " [" + t.name + "]" : string.Empty;
+            : t.GetComponent<Button>() != null ? " [" + t.name + "]"
+            : t.GetComponent<EndPopupScript>() != null ? t.name + ":" : string.Empty;
         for (int i = 0; i < t.childCount && t.gameObject.activeInHierarchy; i++)
         {
             shown += Describe(t.GetChild(i));

@@ -101,7 +101,7 @@ namespace UnityEngine
         internal static readonly List<GameObject> all = new List<GameObject>();
         internal readonly List<Component> components = new List<Component>();
         internal bool activeSelf = true;
-        public string tag = "Untagged";
+        public string tag;
 
         public GameObject(string name)
         {
