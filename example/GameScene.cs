@@ -62,18 +62,18 @@ public static class GameScene
         var body = Make("Body", panel).transform;
         c.txtContinueGem = Label("price", body);
         var buttons = Make("Buttons", body).transform;
-        c.btnContinue = Press("ButtonContinue", buttons);
-        c.btnContinueCheckpoint = Press("Checkpoint", buttons);
-        c.btnContinueReplay = Press("Replay", buttons);
+        c.btnContinue = ButtonFor("ButtonContinue", buttons);
+        c.btnContinueCheckpoint = ButtonFor("Checkpoint", buttons);
+        c.btnContinueReplay = ButtonFor("Replay", buttons);
         c.objGameOver = Popup("game over", canvas, out panel);
         c.txtOverScore = Label("score", panel);
         c.txtOverBest = Label("best", panel);
-        Press("Replay", panel);
+        ButtonFor("Replay", panel);
         c.objRate = Popup("rate", canvas, out panel);
-        Press("ButtonRate", panel);
+        ButtonFor("ButtonRate", panel);
         c.objAds = Popup("milestone", canvas, out panel);
         c.txtAds = Label("turn", panel);
-        Press("ButtonPlay", panel);
+        ButtonFor("ButtonPlay", panel);
         c.txtCheckpoint = Label("checkpoint", canvas);
         c.txtCheckpoint.gameObject.SetActive(false);
         root.SetActive(true);
@@ -167,7 +167,7 @@ public static class GameScene
     static Text Label(string name, Transform parent) => Make(name, parent).AddComponent<Text>();
 
     /// <summary>A button is named by the ControllerScript method that it calls.</summary>
-    static GameObject Press(string word, Transform parent)
+    static GameObject ButtonFor(string word, Transform parent)
     {
         var button = Make(word, parent);
         button.AddComponent<Button>();
