@@ -232,16 +232,20 @@ public static class GameScene
         var screen = new StringBuilder(Describe(c.txtTurn.transform.parent).Trim()).AppendLine();
         for (int i = 0; i < 56; i++)
         {
-            var cell = c.transform.GetChild(i);
-            var thing = cell.childCount == 0 ? null : cell.GetChild(0);
-            string shown = thing == null ? "." : thing.name.Contains("Vuong") ? thing.GetComponent<BlockScript>().health.ToString() : thing.name;
-            screen.Append(shown.PadLeft(6)).Append(i % 7 == 6 ? "\n" : "");
+            screen.Append((Shown(c.transform.GetChild(i)) ?? ".").PadLeft(6)).Append(i % 7 == 6 ? "\n" : "");
         }
         foreach (var shown in Popups(c).Select(p => p.transform).Append(c.txtCheckpoint.transform).Where(t => t.gameObject.activeInHierarchy))
         {
             screen.AppendLine(Describe(shown).Replace("\n", " ").Trim());
         }
         return screen.ToString();
+    }
+
+    /// <summary>What a cell holds: a block's health, an item's name, or null when empty.</summary>
+    public static string Shown(Transform cell)
+    {
+        var thing = cell.childCount == 0 ? null : cell.GetChild(0);
+        return thing == null ? null : thing.name.Contains("Vuong") ? thing.GetComponent<BlockScript>().health.ToString() : thing.name;
     }
 
     static string Describe(Transform t)

@@ -37,17 +37,7 @@ static class Scene
 
     public static Transform Cell(int row, int col) => S.controller.transform.GetChild(row * 7 + col);
 
-    /// <summary>What a cell holds: a block's health, an item's name, or null.</summary>
-    public static string At(int row, int col)
-    {
-        var cell = Cell(row, col);
-        if (cell.childCount == 0)
-        {
-            return null;
-        }
-        var thing = cell.GetChild(0);
-        return thing.name.Contains("Vuong") ? thing.GetComponent<BlockScript>().health.ToString() : thing.name;
-    }
+    public static string At(int row, int col) => GameScene.Shown(Cell(row, col));
 
     public static string[] Map => PlayerPrefs.GetString("Map").Split('.');
 
