@@ -876,9 +876,11 @@ public class ControllerScript : MonoBehaviour
     {
         ClearMap();
         StaticScript.instance.countBlock = StaticScript.instance.checkpoint;
+        PlayerPrefs.SetInt("CountBlock", StaticScript.instance.countBlock);
         StaticScript.instance.checkpoint = 1;
         PlayerPrefs.SetInt("Checkpoint", 1);
         StaticScript.instance.countBall = PlayerPrefs.GetInt("CCountBall");
+        PlayerPrefs.SetInt("CountBall", StaticScript.instance.countBall);
         PlayerPrefs.SetInt("CCountBall", 1);
         StaticScript.instance.countBallLeft = StaticScript.instance.countBall;
         // Copying "CMap" into "Map" makes OnStartGame rebuild the checkpoint board instead of

@@ -129,6 +129,7 @@ public class JobTests
 
         PlayerPrefs.SetString("Map", string.Join(".", Enumerable.Repeat("0", 55).Append("7")));
         PlayerPrefs.SetInt("CountBall", 6);
+        PlayerPrefs.SetInt("CountBlock", 9);
         GameScene.Build();
         GameScene.Press("OnStartGame");
         Assert.True(S.controller.btnContinueCheckpoint.activeInHierarchy);
@@ -138,6 +139,10 @@ public class JobTests
         Assert.Equal(4, S.countBlock);
         Assert.Equal(1, PlayerPrefs.GetInt("Checkpoint"));
         Assert.True(S.isTouch);
+
+        GameScene.Build();
+        GameScene.Press("OnStartGame");
+        Assert.Equal((2, 4), (S.countBall, S.countBlock));
     }
 
     [Fact]
