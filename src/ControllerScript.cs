@@ -336,10 +336,10 @@ public class ControllerScript : MonoBehaviour
         }
         // Every row always contains one -6.
         objAdd.Add(-6);
-        int random = Random.Range(0, 4);//25% có添球
+        int random = Random.Range(0, 4);//25% có ball
         if (random == 0)
         {
-            objAdd.Add(-7);//添球
+            objAdd.Add(-7);//ball
         }
         // The upper bound of Random.Range is exclusive, so the row holds 2 to (6 - specials)
         // blocks. With 3 specials that is 2 or 3 blocks, and with 1 special it is 2 to 5. The row
