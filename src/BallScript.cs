@@ -192,11 +192,11 @@ public class BallScript : MonoBehaviour
                 }
                 else
                 {
-                    var check = Instantiate(StaticScript.instance.controller.prefBall, transform.position,
+                    var clone = Instantiate(StaticScript.instance.controller.prefBall, transform.position,
                     Quaternion.identity, StaticScript.instance.objRootBall);
-                    check.GetComponent<BallScript>().EnableBall(3, true, is5Dame);
-                    check.GetComponent<Rigidbody2D>().velocity = Vector2.zero;
-                    check.GetComponent<Rigidbody2D>().velocity = vet * 10.0f;
+                    clone.GetComponent<BallScript>().EnableBall(3, true, is5Dame);
+                    clone.GetComponent<Rigidbody2D>().velocity = Vector2.zero;
+                    clone.GetComponent<Rigidbody2D>().velocity = vet * 10.0f;
                 }
 
                 StaticScript.instance.controller.CheckCollision();
@@ -456,8 +456,8 @@ public class BallScript : MonoBehaviour
             {
                 colBall = new Color(0.729f, 0.282f, 0.913f, 1);
             }
-            var check = obj.GetComponent<ParticleSystem>().main;
-            check.startColor = colBall;
+            var main = obj.GetComponent<ParticleSystem>().main;
+            main.startColor = colBall;
             obj.SetActive(true);
         }
         else
@@ -480,8 +480,8 @@ public class BallScript : MonoBehaviour
                 colBall = new Color(0.729f, 0.282f, 0.913f, 1);
             }
 
-            var check = obj.GetComponent<ParticleSystem>().main;
-            check.startColor = colBall;
+            var main = obj.GetComponent<ParticleSystem>().main;
+            main.startColor = colBall;
         }
     }
 

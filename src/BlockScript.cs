@@ -19,9 +19,9 @@ public class BlockScript : MonoBehaviour
         txtHealth.text = health.ToString();
     }
 
-    public void UpdateBlock(int _health)
+    public void UpdateBlock(int _damage)
     {
-        health -= _health;
+        health -= _damage;
         if (health <= 0)
         {
             StaticScript.instance.AddSound(2);

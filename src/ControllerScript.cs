@@ -82,12 +82,12 @@ public class ControllerScript : MonoBehaviour
         {
             if (StaticScript.instance.isTouched)
             {
-                Vector2 posMgo = Camera.main.ScreenToWorldPoint(Input.mousePosition);
-                GetComponent<LineRenderer>().SetPosition(1, posMgo);
+                Vector2 posMouseDrag = Camera.main.ScreenToWorldPoint(Input.mousePosition);
+                GetComponent<LineRenderer>().SetPosition(1, posMouseDrag);
                 // The direction runs from the drag point back to the press point, so the player
                 // pulls away from the target, like a slingshot.
-                dir.x = posMouseDown.x - posMgo.x;
-                dir.y = posMouseDown.y - posMgo.y;
+                dir.x = posMouseDown.x - posMouseDrag.x;
+                dir.y = posMouseDown.y - posMouseDrag.y;
                 dir = dir.normalized;
                 // Only upward directions are valid. Pointing downward hides the arrow, and
                 // releasing in that state cancels the shot.
