@@ -162,10 +162,8 @@ public class BallScript : MonoBehaviour
                 // y stays positive, so both halves travel upward after the split.
                 float y = UnityEngine.Random.Range(0.25f, 1.0f);
 
-                Vector2 vet = new Vector2(x1, y);
-                vet = vet.normalized;
-                Vector2 vet2 = new Vector2(x2, y);
-                vet2 = vet2.normalized;
+                Vector2 vet = new Vector2(x1, y).normalized;
+                Vector2 vet2 = new Vector2(x2, y).normalized;
 
                 // The clone counts as one more ball, or five for a 5-damage ball, so the round
                 // waits for it to land too.
@@ -181,8 +179,8 @@ public class BallScript : MonoBehaviour
                 if (StaticScript.instance.objPoolBall.childCount > 0)
                 {
                     Transform trans = StaticScript.instance.objPoolBall.GetChild(0);
-                    trans.transform.parent = StaticScript.instance.objRootBall;
-                    trans.transform.position = transform.position;
+                    trans.parent = StaticScript.instance.objRootBall;
+                    trans.position = transform.position;
                     // EnableBall runs before SetActive and before the velocity is set, so the
                     // pooled ball comes back marked as a clone with this ball's damage mode.
                     trans.GetComponent<BallScript>().EnableBall(3, true, is5Dame);

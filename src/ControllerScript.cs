@@ -284,8 +284,8 @@ public class ControllerScript : MonoBehaviour
             if (StaticScript.instance.objPoolBall.childCount > 0)
             {
                 var _ball = StaticScript.instance.objPoolBall.GetChild(0);
-                _ball.transform.parent = StaticScript.instance.objRootBall;
-                _ball.transform.position = new Vector2(StaticScript.instance.PosBall, -4.44f);
+                _ball.parent = StaticScript.instance.objRootBall;
+                _ball.position = new Vector2(StaticScript.instance.PosBall, -4.44f);
                 _ball.GetComponent<BallScript>().EnableBall(0, false, false);
                 _ball.gameObject.SetActive(true);
             }
@@ -578,7 +578,7 @@ public class ControllerScript : MonoBehaviour
         {
             if (StaticScript.instance.objPoolBall.childCount > 0)
             {
-                var ball = StaticScript.instance.objPoolBall.transform.GetChild(0).gameObject;
+                var ball = StaticScript.instance.objPoolBall.GetChild(0).gameObject;
                 ball.transform.position = new Vector2(StaticScript.instance.PosBall, -4.44f);
                 ball.transform.parent = StaticScript.instance.objRootBall;
                 ball.GetComponent<BallScript>().EnableBall(0,false,false);
