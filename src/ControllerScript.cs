@@ -344,8 +344,8 @@ public class ControllerScript : MonoBehaviour
         // The upper bound of Random.Range is exclusive, so the row holds 2 to (6 - specials)
         // blocks. With 3 specials that is 2 or 3 blocks, and with 1 special it is 2 to 5. The row
         // never exceeds 7 entries.
-        int random1 = Random.Range(2, 7 - objAdd.Count);//số lượng gạch
-        for (int i = 0; i < random1; i++)
+        int countVuong = Random.Range(2, 7 - objAdd.Count);//số lượng gạch
+        for (int i = 0; i < countVuong; i++)
         {
             objAdd.Add(StaticScript.instance.countBlock);//gạch
         }
@@ -356,7 +356,7 @@ public class ControllerScript : MonoBehaviour
 
         // Shuffles the 7 entries by sorting on random keys. Zero entries leave a cell empty.
         System.Random rd = new System.Random();
-        var random2 = objAdd.OrderBy(item => rd.Next()).ToList();//random
+        var newRow = objAdd.OrderBy(item => rd.Next()).ToList();//random
 
         // Rows are walked bottom-up so each object moves into a cell that has already been
         // emptied. Going top-down would push the same object down several rows in one pass.
@@ -383,7 +383,7 @@ public class ControllerScript : MonoBehaviour
                 }
                 if (i == 0)
                 {
-                    if (random2[j] > 0)//gạch
+                    if (newRow[j] > 0)//gạch
                     {
                         if (StaticScript.instance.objPoolBlockVuong.childCount > 0)
                         {
@@ -392,34 +392,34 @@ public class ControllerScript : MonoBehaviour
                             // New objects start 1.03 units above the cell and are tweened down
                             // onto it over 0.3 s.
                             _vuong.localPosition = new Vector2(0,1.03f);
-                            _vuong.GetComponent<BlockScript>().EnableBlock(random2[j]);
+                            _vuong.GetComponent<BlockScript>().EnableBlock(newRow[j]);
                             _vuong.gameObject.SetActive(true);
                         }
                         else
                         {
                             var _vuong = Instantiate(prefBlockVuong, (Vector2)objRoot[i][j].transform.position + new Vector2(0, 1.03f), Quaternion.identity, objRoot[i][j].transform);
-                            _vuong.GetComponent<BlockScript>().EnableBlock(random2[j]);
+                            _vuong.GetComponent<BlockScript>().EnableBlock(newRow[j]);
                         }
                         iTween.MoveTo(objRoot[i][j].transform.GetChild(0).gameObject, objRoot[i][j].transform.position, 0.3f);
                     }
-                    else if (random2[j] < 0)//ball
+                    else if (newRow[j] < 0)//ball
                     {
                         if (StaticScript.instance.objPoolItem.childCount > 0)
                         {
                             var _vuong = StaticScript.instance.objPoolItem.GetChild(0);
                             _vuong.parent = objRoot[i][j].transform;
                             _vuong.localPosition = new Vector2(0,1.03f);
-                            _vuong.GetComponent<ItemScript>().EnableItem(random2[j]);
+                            _vuong.GetComponent<ItemScript>().EnableItem(newRow[j]);
                             // An item's name is set to its numeric code because Save writes the
                             // name for non-block cells and OnStartGame parses it back.
-                            _vuong.name = random2[j].ToString();
+                            _vuong.name = newRow[j].ToString();
                             _vuong.gameObject.SetActive(true);
                         }
                         else
                         {
                             var _vuong = Instantiate(prefItem, (Vector2)objRoot[i][j].transform.position + new Vector2(0, 1.03f), Quaternion.identity, objRoot[i][j].transform);
-                            _vuong.GetComponent<ItemScript>().EnableItem(random2[j]);
-                            _vuong.name = random2[j].ToString();
+                            _vuong.GetComponent<ItemScript>().EnableItem(newRow[j]);
+                            _vuong.name = newRow[j].ToString();
                         }
                         iTween.MoveTo(objRoot[i][j].transform.GetChild(0).gameObject, objRoot[i][j].transform.position, 0.3f);
                     }
@@ -616,8 +616,8 @@ public class ControllerScript : MonoBehaviour
             {
                 objAdd.Add(-7);//ball
             }
-            int random1 = Random.Range(2, 7 - objAdd.Count);
-            for (int i = 0; i < random1; i++)
+            int countVuong = Random.Range(2, 7 - objAdd.Count);
+            for (int i = 0; i < countVuong; i++)
             {
                 objAdd.Add(StaticScript.instance.countBlock);//vuong
             }
@@ -627,40 +627,40 @@ public class ControllerScript : MonoBehaviour
             }
 
             System.Random rd = new System.Random();
-            var random2 = objAdd.OrderBy(item => rd.Next()).ToList();//random
+            var newRow = objAdd.OrderBy(item => rd.Next()).ToList();//random
             for (int j = 0; j < 7; j++)
             {
-                if (random2[j] > 0)
+                if (newRow[j] > 0)
                 {
                     if (StaticScript.instance.objPoolBlockVuong.childCount > 0)
                     {
                         var _vuong = StaticScript.instance.objPoolBlockVuong.GetChild(0);
                         _vuong.parent = objRoot[0][j].transform;
                         _vuong.localPosition = new Vector2(0, 1.03f);
-                        _vuong.GetComponent<BlockScript>().EnableBlock(random2[j]);
+                        _vuong.GetComponent<BlockScript>().EnableBlock(newRow[j]);
                         _vuong.gameObject.SetActive(true);
                     }
                     else
                     {
                         var _vuong = Instantiate(prefBlockVuong, (Vector2)objRoot[0][j].transform.position + new Vector2(0, 1.03f), Quaternion.identity, objRoot[0][j].transform);
-                        _vuong.GetComponent<BlockScript>().EnableBlock(random2[j]);
+                        _vuong.GetComponent<BlockScript>().EnableBlock(newRow[j]);
                     }
                     iTween.MoveTo(objRoot[0][j].transform.GetChild(0).gameObject, objRoot[0][j].transform.position, 0.3f);
                 }
-                else if (random2[j] < 0)//ball
+                else if (newRow[j] < 0)//ball
                 {
                     if (StaticScript.instance.objPoolItem.childCount > 0)
                     {
                         var _vuong = StaticScript.instance.objPoolItem.GetChild(0);
                         _vuong.parent = objRoot[0][j].transform;
                         _vuong.localPosition = new Vector2(0, 1.03f);
-                        _vuong.GetComponent<ItemScript>().EnableItem(random2[j]);
+                        _vuong.GetComponent<ItemScript>().EnableItem(newRow[j]);
                         _vuong.gameObject.SetActive(true);
                     }
                     else
                     {
                         var _vuong = Instantiate(prefItem, (Vector2)objRoot[0][j].transform.position + new Vector2(0, 1.03f), Quaternion.identity, objRoot[0][j].transform);
-                        _vuong.GetComponent<ItemScript>().EnableItem(random2[j]);
+                        _vuong.GetComponent<ItemScript>().EnableItem(newRow[j]);
                     }
                     iTween.MoveTo(objRoot[0][j].transform.GetChild(0).gameObject, objRoot[0][j].transform.position, 0.3f);
                 }
